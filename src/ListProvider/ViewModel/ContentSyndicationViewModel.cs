@@ -149,7 +149,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.Feedsource.ListProvider.View
             set
             {
                 Uri outUri;
-                if(value != null && Uri.TryCreate(value, UriKind.RelativeOrAbsolute, out outUri))
+                if(value != null && Uri.TryCreate(value, UriKind.Absolute, out outUri))
                 {
                     value = outUri.DnsSafeHost;
                 }
