@@ -184,7 +184,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.Feedsource.ListProvider.View
                     StringBuilder urlBuilder = new StringBuilder();
                     urlBuilder.Append(@"https://");
                     urlBuilder.Append(string.IsNullOrEmpty(DefaultWebSiteHostHeader) ? ServerDomainName : DefaultWebSiteHostHeader);
-                    urlBuilder.Append(DefaultWebSiteSslPort == 443 ? string.Empty : string.Concat(@":", DefaultWebSiteSslPort));
+                    urlBuilder.Append(DefaultWebSiteSslPort == 443 || DefaultWebSiteSslPort == 0 ? string.Empty : string.Concat(@":", DefaultWebSiteSslPort));
                     urlBuilder.Append(@"/Feedsource");
                     return urlBuilder.ToString();
                 }
@@ -1011,35 +1011,37 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.Feedsource.ListProvider.View
                 }
 
                 // Read the secure bindings of the default web site from the IIS metabase...
-                DirectoryEntry defaultWebSite = new DirectoryEntry("IIS://localhost/w3svc/1");
-                PropertyValueCollection bindingsValue = defaultWebSite.Properties["SecureBindings"];
-                if (bindingsValue.Capacity >= 1)
+                using (DirectoryEntry defaultWebSite = new DirectoryEntry("IIS://localhost/w3svc/1"))
                 {
-                    string[] bindingProperties = bindingsValue[0].ToString().Split(':');
-
-                    // An empty host header leaves the previous value in place, so the URLs fall
-                    // back to the server or domain name.
-                    if (!string.IsNullOrEmpty(bindingProperties[2]))
+                    PropertyValueCollection bindingsValue = defaultWebSite.Properties["SecureBindings"];
+                    if (bindingsValue.Count >= 1)
                     {
-                        if (Log.IsDebugEnabled)
+                        string[] bindingProperties = bindingsValue[0].ToString().Split(':');
+
+                        // An empty host header leaves the previous value in place, so the URLs fall
+                        // back to the server or domain name.
+                        if (!string.IsNullOrEmpty(bindingProperties[2]))
                         {
-                            Log.Debug("Setting DefaultWebSiteHostHeader to " + bindingProperties[2]);
+                            if (Log.IsDebugEnabled)
+                            {
+                                Log.Debug("Setting DefaultWebSiteHostHeader to " + bindingProperties[2]);
+                            }
+
+                            DefaultWebSiteHostHeader = bindingProperties[2];
                         }
 
-                        DefaultWebSiteHostHeader = bindingProperties[2];
-                    }
-
-                    int port;
-                    // A port that does not parse keeps the previous value. At first that value is
-                    // 0, which the URL getters treat as 443.
-                    if (int.TryParse(bindingProperties[1], out port))
-                    {
-                        if (Log.IsDebugEnabled)
+                        int port;
+                        // A port that does not parse keeps the previous value. At first that value is
+                        // 0, which the URL getters treat as 443.
+                        if (int.TryParse(bindingProperties[1], out port))
                         {
-                            Log.Debug("Setting DefaultWebSiteSslPort to " + port);
-                        }
+                            if (Log.IsDebugEnabled)
+                            {
+                                Log.Debug("Setting DefaultWebSiteSslPort to " + port);
+                            }
 
-                        DefaultWebSiteSslPort = port;
+                            DefaultWebSiteSslPort = port;
+                        }
                     }
                 }
             }
