@@ -40,7 +40,7 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.Feedsource
             {
                 // The help file is looked up in the console's start-up folder, not beside this
                 // assembly.
-                Help.ShowHelp(_tab, System.IO.Path.Combine(Application.StartupPath, Constants.HelpFileName));
+                Help.ShowHelp(_tab, Path.Combine(Application.StartupPath, Constants.HelpFileName));
                 return true;
             }
             catch (Exception)
@@ -86,14 +86,14 @@ namespace Microsoft.HomeServer.HomeServerConsoleTab.Feedsource
         private void InvokeSettingsChanged()
         {
             var evt = SettingsChanged;
-            if (evt != null) SettingsChanged(this, new EventArgs());
+            if (evt != null) evt(this, new EventArgs());
         }
 
         public event CommitChangesEventHandler CommitChanges;
         private void InvokeCommitChanges()
         {
             var evt = CommitChanges;
-            if (evt != null) CommitChanges(this, new EventArgs());
+            if (evt != null) evt(this, new EventArgs());
         }
 
 
